@@ -81,7 +81,7 @@ namespace FixVat
 
             try
             {
-                db.Init(Path.Combine(folder, DOCTOR_MDB), "", "", enmDWCTypeDB.dwcMDB);
+                db.Init(Path.Combine(folder, DOCTOR_MDB), "", "", enmDWCTypeDB.edwctdb_Access);
                 db.Open();
 
                 // Only the rate 17 is replaced, so running the tool again leaves settings already
@@ -92,7 +92,7 @@ namespace FixVat
                 param.Add("VatOld", VAT_OLD);
                 param.Add("ChangeVatDate_From", CHANGE_VAT_DATE_FROM);
                 param.Add("ChangeVatDate_to", CHANGE_VAT_DATE_TO);
-                param.Add("LastDayOfTheYear", new DateTime(2024,1,31));
+                param.Add("LastDayOfTheYear", new DateTime(2024,12,31));
                 param.Add("LastRecord_FromDate", new DateTime(2015, 1, 10));
                 param.Add("FirstDayOfTheNextYear", new DateTime(2025, 1, 1));
                 param.Add("SomeFarFutureDate", new DateTime(2030, 12, 31));
