@@ -11,5 +11,8 @@ gcc -shared -fPIC -o /usr/local/lib/libaccess_standin.so "$here/access_driver.c"
     -Wl,--no-as-needed -L"$odbcdir" -l:libmaodbc.so -Wl,-rpath,"$odbcdir" -ldl
 printf '[Microsoft Access Driver (*.mdb)]\nDescription=Access stand-in over MariaDB\nDriver=/usr/local/lib/libaccess_standin.so\n' \
     | odbcinst -i -d -r
+# A DSN on the MariaDB ODBC driver stands in for a SQL Server DSN.
+printf '[SqlServerStandIn]\nDescription=Stands in for a SQL Server DSN\nDriver=MariaDB Unicode\nServer=localhost\n' \
+    | odbcinst -i -s -l -r
 service mariadb start
 mysql -e "CREATE USER IF NOT EXISTS 'standin'@'localhost'; GRANT ALL ON *.* TO 'standin'@'localhost'"

@@ -29,9 +29,9 @@ namespace syteTor.dwConnection
                     case enmDWCTypeDB.edwctdb_Access:
                         m_Connection = new clsAccessConnection();
                         break;
-                    default:
-                        clsLogs.Log(clsLogs.enmLogLevels.ell_Error, true, "No connection for the type {0}", m_TypeDB);
-                        return false;
+                    case enmDWCTypeDB.edwctdb_MSSQL:
+                        m_Connection = new clsSQLConnection();
+                        break;
                 }
                 return m_Connection.Init(strRecognizedData);
             }
@@ -62,7 +62,8 @@ namespace syteTor.dwConnection
                 {
                     // ODBC binds by position: each @name becomes ? and its entry, found by name
                     // case-insensitively, goes into the list in the same order. A name with no
-                    // entry binds as Null.
+                    // entry binds as Null. SQL Server binds by name, so its SQL and list go as
+                    // they are.
                     lParams = new List<clsDWParameter>();
                     strQuery = Regex.Replace(strQuery, @"@\w+", m =>
                     {
