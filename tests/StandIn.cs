@@ -16,10 +16,10 @@ namespace Tests
         public readonly string Mdb;
         private readonly string m_DB;
 
-        public StandIn(string folder, string db, string mdbName = "doctorwn.mdb")
+        public StandIn(string folder, string db)
         {
             Folder = folder;
-            Mdb = Path.Combine(folder, mdbName);
+            Mdb = Path.Combine(folder, "doctorwn.mdb");
             m_DB = db;
             Directory.CreateDirectory(folder);
             File.WriteAllText(Mdb, "Server=localhost;User=standin");
