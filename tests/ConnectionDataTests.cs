@@ -24,6 +24,8 @@ namespace Tests
                 Recognize("Server=srv;Initial Catalog=clinic;User ID=u;Password=p;Connect Timeout=5", "", "", enmDWCTypeDB.edwctdb_MSSQL, 0, enmDWCTypeDB.edwctdb_MSSQL));
             Assert.Equal("Data Source=srv;DataBase=clinic;Integrated Security=SSPI;CONNECTION TIMEOUT=30",
                 Recognize("Data Source=srv;Database=clinic;UID=u;Connect Timeout=5", "", "", enmDWCTypeDB.edwctdb_MSSQL, 30, enmDWCTypeDB.edwctdb_MSSQL));
+            Assert.Equal("Data Source=srv;DataBase=clinic;User Id=u;Password=p;CONNECTION TIMEOUT=",
+                Recognize("Server=srv;Database=clinic;Integrated Security=false", "u", "p", enmDWCTypeDB.edwctdb_MSSQL, 0, enmDWCTypeDB.edwctdb_MSSQL));
             Assert.Equal("Data Source=localhost;DataBase=mysql;Integrated Security=SSPI;CONNECTION TIMEOUT=15",
                 Recognize("DSN=SqlServerStandIn;DATABASE=mysql", "standin", "", enmDWCTypeDB.edwctdb_MSSQL, 0, enmDWCTypeDB.edwctdb_MSSQL));
             Assert.Equal("/clinic/doctorwn.mdb",

@@ -1,3 +1,6 @@
+using System;
+using System.Collections.Generic;
+using System.Data.Odbc;
 using System.IO;
 using syteTor.dwConnection;
 using Xunit;
@@ -23,6 +26,14 @@ namespace Tests
                 Assert.Equal("", db.GetLastError());
                 db.Close();
             }
+        }
+
+        [Fact]
+        public void AccessDatesDropTheFractionOfASecond()
+        {
+            OdbcCommand cmd = new OdbcCommand();
+            new clsAccessConnection().FillParams(cmd, new List<clsDWParameter> { new clsDWParameter("At", new DateTime(2025, 3, 15, 10, 15, 30, 456).AddTicks(7)) });
+            Assert.Equal(new DateTime(2025, 3, 15, 10, 15, 30), cmd.Parameters["At"].Value);
         }
     }
 }

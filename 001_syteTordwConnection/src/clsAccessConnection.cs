@@ -183,11 +183,11 @@ namespace syteTor.dwConnection
                                          {
                                              cmd.Parameters[par.m_Name].Value = DateTime.Parse("9999-12-31 23:59:59");
                                          }
-                                         // Drops the millisecond part, e.g. 10:15:30.456 becomes
+                                         // Drops the fraction of a second, e.g. 10:15:30.4567 becomes
                                          // 10:15:30.000, so the value does not carry sub-second
                                          // precision into the query.
                                          DateTime dtValue = (DateTime)cmd.Parameters[par.m_Name].Value;
-                                         cmd.Parameters[par.m_Name].Value = dtValue.AddMilliseconds(-dtValue.Millisecond);
+                                         cmd.Parameters[par.m_Name].Value = dtValue.AddTicks(-(dtValue.Ticks % TimeSpan.TicksPerSecond));
                                      }
                                      break;
                                  default:

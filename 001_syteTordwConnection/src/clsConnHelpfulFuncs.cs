@@ -27,14 +27,13 @@ namespace syteTor.dwConnection
         {
             try
             {
-                // Each part is split on '=' and only the first two pieces are used. A value that
-                // itself contains '=' is therefore cut at that sign. Keys are compared
-                // case-insensitively. When a key repeats, the last value wins.
+                // Each part is split at its first '=' only, so a value may itself contain '='.
+                // Keys are compared case-insensitively. When a key repeats, the last value wins.
                 string[] defs = inConnectionData.Split(';');
                 for (int j = 0; j < defs.Length; j++)
                 {
                     if (defs[j].Length < 1) continue;
-                    string[] splStr = defs[j].Split('=');
+                    string[] splStr = defs[j].Split(new char[] { '=' }, 2);
                     if (splStr.Length < 2) continue;
 
                     switch (splStr[0].ToUpper())
@@ -65,10 +64,10 @@ namespace syteTor.dwConnection
                         case "CONNECTION TIMEOUT"://odbc
                             strTimeOut = splStr[1];
                             break;
-                        // Any value of Integrated Security, including "false", switches on Windows
-                        // authentication.
+                        // Integrated Security switches on Windows authentication unless it is
+                        // "false" or "no".
                         case "INTEGRATED SECURITY":
-                            isWinAuth = true;
+                            isWinAuth = (splStr[1].Trim().ToUpper() != "FALSE") && (splStr[1].Trim().ToUpper() != "NO");
                             break;
                     }
                 }
@@ -138,7 +137,7 @@ namespace syteTor.dwConnection
                         isWinAuth = true;
 
                     ///получаем недостающую свойства сервера по его id в DSN, если он указан
-                    if ((strDataSource.Length < 1) && (strDSN.Length > 1))
+                    if ((strDataSource.Length < 1) && (strDSN.Length > 0))
                         if (!TryToGetODBCProperties(strDSN, strUserName, strPassword, ref strDataSource, ref strDB, ref strTimeOut))
                             return false;
                     // A positive ForcedTimeout overrides the timeout from the string or from the
@@ -299,9 +298,16 @@ namespace syteTor.dwConnection
                     }                    
                     Thread.Sleep(100);                    
                 }
-                dao.TableDef tableDef = db.TableDefs["HAG_T_CLINIC"];
-                string connect = tableDef.Connect;
-                db.Close();
+                string connect;
+                try
+                {
+                    dao.TableDef tableDef = db.TableDefs["HAG_T_CLINIC"];
+                    connect = tableDef.Connect;
+                }
+                finally
+                {
+                    db.Close();
+                }
 
                 int index = connect.IndexOf("ODBC");
                 int startIndex = 0;
