@@ -131,11 +131,16 @@ namespace FixVat
                     _accumulatedOutput.AppendLine("Error for folder (stage 3): " + folder + ". " + db.GetLastError());
                 }
 
+                db.ClearLastError();
                 // This new period runs from the start of 2025, after the old 17% period has been
                 // closed by the previous stage.
                 sql =
                     "Insert into Hag_T_VAT (ID,FDATE,TDATE,VAT) values ( @ID,@FirstDayOfTheNextYear,@SomeFarFutureDate,@VatNew)";
                 db.Execute(sql, param);
+                if (!string.IsNullOrEmpty(db.GetLastError()))
+                {
+                    _accumulatedOutput.AppendLine("Error for folder (stage 4): " + folder + ". " + db.GetLastError());
+                }
                 if (folderNothingUpdated)
                 {
                     _accumulatedOutput.AppendLine("Folder " + folder + " - updated. ");
