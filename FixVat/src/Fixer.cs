@@ -35,7 +35,7 @@ namespace FixVat
                         {
                             continue;
                         }
-                        ProccedAllFolders(drive);
+                        ProcessAllFolders(drive);
                     }
                     catch (Exception ex)
                     {
@@ -52,7 +52,7 @@ namespace FixVat
         /// <summary>
         /// Only the drive's top-level folders are searched, not deeper ones.
         /// </summary>
-        private void ProccedAllFolders(DriveInfo d)
+        private void ProcessAllFolders(DriveInfo d)
         {
             foreach (var dir in Directory.GetDirectories(d.Name ?? string.Empty))
             {
@@ -60,7 +60,7 @@ namespace FixVat
                 {
                     if (IsDoctorwnFolder(dir))
                     {
-                        ProccedDoctorwnFolder(dir);
+                        ProcessDoctorwnFolder(dir);
                     }
                 }
                 catch (Exception)
@@ -74,9 +74,9 @@ namespace FixVat
             return Directory.GetFiles(folder, DOCTOR_MDB).Length > 0;
         }
 
-        private void ProccedDoctorwnFolder(string folder)
+        private void ProcessDoctorwnFolder(string folder)
         {
-            bool folderNothingUpdated = false;
+            bool folderUpdated = false;
             clsDWConnection db = new clsDWConnection();
 
             try
@@ -110,14 +110,14 @@ namespace FixVat
                 // invoice and rate-period changes do not affect that line.
                 if (countUpdated1 > 0)
                 {
-                    folderNothingUpdated = true;
+                    folderUpdated = true;
                 }
 
                 db.ClearLastError();
                 // BETWEEN includes both ends, so invoices printed on the first and last day of the
                 // range are raised too; rows with HESHBONIT equal to 0 are left alone.
                 sql = "UPDATE HSB SET HSB.VAT =  @VatNew WHERE VAT=@vatOld AND HSB.HESHBONIT<>0 AND HSB.DATE_OF_PRINT_HESHBONIT BETWEEN @ChangeVatDate_From AND @ChangeVatDate_To";
-                int countUpdated2 = countUpdated1 + db.Execute(sql, param);
+                db.Execute(sql, param);
                 if (!string.IsNullOrEmpty(db.GetLastError()))
                 {
                     _accumulatedOutput.AppendLine("Error for folder (stage 2): " + folder + ". " + db.GetLastError());
@@ -141,7 +141,7 @@ namespace FixVat
                 {
                     _accumulatedOutput.AppendLine("Error for folder (stage 4): " + folder + ". " + db.GetLastError());
                 }
-                if (folderNothingUpdated)
+                if (folderUpdated)
                 {
                     _accumulatedOutput.AppendLine("Folder " + folder + " - updated. ");
                 }
