@@ -46,9 +46,7 @@ namespace syteTor.dwConnection
         {
             try
             {
-                string tmpStr = string.Format("Driver={{Microsoft Access Driver (*.mdb)}};Dbq={0};Uid={1};Pwd={2}",strMDBFile,"Admin",clsConnHelpfulFuncs.GetDWPassword());
-                 
-                    return Init(tmpStr);
+                return Init(string.Format("Driver={{Microsoft Access Driver (*.mdb)}};Dbq={0};Uid={1};Pwd={2}",strMDBFile,"Admin",clsConnHelpfulFuncs.GetDWPassword()));
             }
             catch (Exception ex)
             {

@@ -254,8 +254,7 @@ namespace syteTor.dwConnection
                     string[] serverProperties = ret.ToString().Split(',');
                     if (serverProperties.Length > 1)
                     {
-                        string server = ret.ToString();
-                        return server;
+                        return ret.ToString();
                     }
                 }
             }
@@ -301,8 +300,7 @@ namespace syteTor.dwConnection
                 string connect;
                 try
                 {
-                    dao.TableDef tableDef = db.TableDefs["HAG_T_CLINIC"];
-                    connect = tableDef.Connect;
+                    connect = db.TableDefs["HAG_T_CLINIC"].Connect;
                 }
                 finally
                 {

@@ -9,13 +9,11 @@ using System.Data.SqlClient;
 
 namespace syteTor.dwConnection
 {
-   /// <summary>
-   /// Entries are matched to ODBC parameters by m_Name, and the list order sets the binding order.
-   /// </summary>
-   [Serializable]
     /// <summary>
     /// Параметры SQL запроса
+    /// Entries are matched to ODBC parameters by m_Name, and the list order sets the binding order.
     /// </summary>
+    [Serializable]
     class clsDWParameter
     {
         /// <summary>
